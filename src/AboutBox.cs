@@ -17,11 +17,11 @@ namespace FeedDownloader {
 
             var okButton = new Button();
             okButton.DialogResult = DialogResult.OK;
-            okButton.Location = new Point(157, 60);
+            okButton.Location = new Point(213, 60);
             okButton.Text = "OK";
 
             this.AcceptButton = okButton;
-            this.ClientSize = new Size(244, 95);
+            this.ClientSize = new Size(300, 95);
             this.Controls.Add(productLabel);
             this.Controls.Add(okButton);
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
