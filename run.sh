@@ -7,7 +7,7 @@ port=${FEED_SITE_PORT:-8631}
 
 if [ ! -e /usr/lib/mono/4.5/System.Windows.Forms.dll ] || ! command -v xvfb-run >/dev/null || ! command -v gcc >/dev/null; then
     apt-get update -qq
-    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-devel libmono-system-windows-forms4.0-cil xvfb xauth gcc >/dev/null
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-devel libmono-system-windows-forms4.0-cil fonts-droid-fallback xvfb xauth gcc >/dev/null
 fi
 dotnet build tests -nologo -v q
 
