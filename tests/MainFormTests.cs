@@ -178,7 +178,6 @@ namespace FeedDownloader.Tests {
         private void Select(string listViewName, int index) {
             this.Get<ListView>(listViewName).SelectedItems.Clear();
             this.Get<ListView>(listViewName).Items[index].Selected = true;
-            Application.DoEvents();
         }
 
         private void DoubleClickEpisode(int index) {
