@@ -29,6 +29,7 @@ namespace FeedDownloader {
         private Dictionary<string, List<RssItem>> nameDictionary = new Dictionary<string, List<RssItem>>();
         private Dictionary<string, string> categoryDictionary = new Dictionary<string, string>();
         private string currentRssLink;
+        private string loadingRssLink;
         private Uri baseUri = new Uri(@"http://www.justing.com.cn");
         private bool titleFiltered;
         private bool accountTextChanaged;
@@ -147,6 +148,7 @@ namespace FeedDownloader {
             this.ItemsListView.DoubleClick += this.ItemsListViewDoubleClick;
             this.feedLoader.DoWork += this.FeedLoaderWorker;
             this.feedLoader.RunWorkerCompleted += this.FeedLoaderRunWorkerCompleted;
+            this.feedLoader.WorkerSupportsCancellation = true;
 
             this.categoryDictionary.Add("全部", @"http://www.justing.com.cn/justrss/justrss.xml");
             this.categoryDictionary.Add("健康", @"http://www.justing.com.cn/justrss/justrss_cate_1.xml");
@@ -816,7 +818,10 @@ namespace FeedDownloader {
                         this.nameDictionary.Clear();
                         this.rssItemsArray.Clear();
                         this.CleanViewData();
-                        this.feedLoader.RunWorkerAsync();
+                        if (!this.feedLoader.IsBusy) {
+                            this.loadingRssLink = link;
+                            this.feedLoader.RunWorkerAsync();
+                        }
                         this.DescriptionText.Text = AppStrings.LoadingMessage;
                     } catch (InvalidOperationException) {}
                 }
@@ -830,6 +835,12 @@ namespace FeedDownloader {
         }
 
         private void FeedLoaderRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
+            if (this.loadingRssLink != this.currentRssLink) {
+                this.loadingRssLink = this.currentRssLink;
+                this.feedLoader.RunWorkerAsync();
+                return;
+            }
+
             if (e.Error != null || this.feed == null) {
                 this.DescriptionText.Text = string.Empty;
                 return;

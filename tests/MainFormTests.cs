@@ -60,6 +60,10 @@ namespace FeedDownloader.Tests {
             this.Select("ItemsListView", 1);
             Assert.Equal("山海经第二集：夸父逐日。", this.Get<TextBox>("DescriptionText").Text);
             Assert.Equal("山海经（2）", this.Get<Label>("PlayingName").Text);
+
+            // A category picked while another still loads (here one the site lacks) is loaded in its place.
+            this.ChooseCategory("健康", "故事");
+            Assert.Equal(new[] { "山海经 2" }, this.Rows("TitleListView"));
         }
 
         [Fact]
@@ -170,8 +174,10 @@ namespace FeedDownloader.Tests {
             }
         }
 
-        private void ChooseCategory(string category) {
-            this.Get<GroupBox>("CategoryGroupBox").Controls.OfType<RadioButton>().First(button => button.Text == category).Checked = true;
+        private void ChooseCategory(params string[] categories) {
+            foreach (string category in categories) {
+                this.Get<GroupBox>("CategoryGroupBox").Controls.OfType<RadioButton>().First(button => button.Text == category).Checked = true;
+            }
             this.WaitFor(() => !this.Get<System.ComponentModel.BackgroundWorker>("feedLoader").IsBusy);
         }
 
